@@ -20,6 +20,7 @@ namespace KAcTiprgBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
        
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKAcTiprgWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKAcTiprgWCF/AS_GetProviderNamesResponse")]        
+        [System.ServiceModel.ServiceKnownType(typeof(object[]))]
         object AS_GetProviderNames();
 
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKAcTiprgWCF/AS_GetParams", ReplyAction="http://kactus/IKAcTiprgWCF/AS_GetParamsResponse")]
