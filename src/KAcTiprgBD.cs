@@ -182,21 +182,20 @@ namespace KAcTiprgBD
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] pdataIn;           
-
-            // Anything other than DBNull is cast straight to object[]; a scalar here throws
-            // InvalidCastException, which the catch-all below reports as a COM error. DBNull
-            // becomes { "" }.
-            if (!(Data is DBNull))
-                pdataIn = (object[])Data;
-            else
-            {
-                pdataIn = new Object[1];
-                pdataIn[0] = "";
-            }
+            object[] pdataIn = null;
 
             try
-            {          
+            {
+                // Anything other than DBNull is cast straight to object[]; a scalar here throws
+                // InvalidCastException, which the catch-all below reports as a COM error. DBNull
+                // becomes { "" }.
+                if (!(Data is DBNull))
+                    pdataIn = (object[])Data;
+                else
+                {
+                    pdataIn = new Object[1];
+                    pdataIn[0] = "";
+                }
                 return com.AS_DataRequest(ProviderName, pdataIn);
             }
             catch (FaultException ex)
