@@ -58,8 +58,8 @@ namespace KAcTiprgBD
             // The channel is rebuilt from the values saved by the last Set_Appserver call, so
             // Set_Appserver and a ProgramLogin must both have run before any reconnect can work.
             Set_Appserver(g_valueA, g_valueB);
-            // A nonzero login result is turned into a COM error carrying the server's text. A
-            // timeout during this login returns 0 from ProgramLogin, so it passes this check.
+            // A nonzero login result, a timeout included, is turned into a COM error carrying the
+            // error text.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
                 throw new COMException(g_Txterror);
         }
@@ -72,8 +72,10 @@ namespace KAcTiprgBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Every call replaces the channel without closing the previous one; the new channel is
-            // the one used by all later calls.
+            // Every call aborts the previous channel and replaces it; the new channel is the one
+            // used by all later calls.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKAcTiprgWCF>(valueA, valueB).Channel;
         }
 
@@ -154,9 +156,8 @@ namespace KAcTiprgBD
             try
             {
                 obj_temp = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref data_in, ref OwnerData);
-                // Params is reset to an empty string after the call, so the parameter values the
-                // service hands back in data_in never reach the caller.
-                Params = "";
+                // The parameter values the service hands back in data_in are returned in Params.
+                Params = data_in;
                 return obj_temp;
             }
             catch (FaultException ex)
@@ -167,7 +168,7 @@ namespace KAcTiprgBD
             {
                 InicializaServer();
                 obj_temp = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref  data_in, ref OwnerData);
-                Params = "";
+                Params = data_in;
                 return obj_temp;
             }
             catch (TimeoutException ex)
@@ -353,11 +354,11 @@ namespace KAcTiprgBD
             }
             catch (TimeoutException ex)
             {
-                // A timeout does not throw here: the caller gets 0, an output of 0 and the timeout
-                // text, so callers must look at p_txtError as well as the return value.
+                // A timeout does not throw here: the caller gets -1, a failed login, an output of 0
+                // and the timeout text.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return -1;
             }
             catch (Exception ex)
             {

@@ -47,7 +47,7 @@ namespace KAcTiprgBD.Tests
                 Assert.Equal(0, errors);
                 Assert.Equal(Rows, backend.Client.AS_GetRecords("Personas", -1, out count, 0, "", ref parameters, ref owner));
                 Assert.Equal(2, count);
-                Assert.Equal("", parameters);
+                Assert.Equal(new object[] { 1 }, parameters);
                 Assert.Single((object[])backend.Client.AS_GetRecords("Personas", 1, out count, 0, "", ref parameters, ref owner));
             }
         }
