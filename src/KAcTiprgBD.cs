@@ -37,8 +37,8 @@ namespace KAcTiprgBD
         /// Connection values from the last Set_Appserver call, reused when the channel is
         /// recreated.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_address;
+        string g_service;
 
         #endregion
 
@@ -57,7 +57,7 @@ namespace KAcTiprgBD
         {
             // The channel is rebuilt from the values saved by the last Set_Appserver call, so
             // Set_Appserver and a ProgramLogin must both have run before any reconnect can work.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_address, g_service);
             // A nonzero login result, a timeout included, is turned into a COM error carrying the
             // error text.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
@@ -68,15 +68,15 @@ namespace KAcTiprgBD
 
         #region Implementacion IKAcTiprgBD
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string address, string service)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_address = address;
+            g_service = service;
             // Every call aborts the previous channel and replaces it; the new channel is the one
             // used by all later calls.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKAcTiprgWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKAcTiprgWCF>(address, service).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -608,7 +608,7 @@ namespace KAcTiprgBD
         /// <summary>
         /// Must be called before any other member, since it creates the channel they all use.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string address, string service);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(Object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();     
