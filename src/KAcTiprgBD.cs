@@ -91,13 +91,11 @@ namespace KAcTiprgBD
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object ObjTemp;
             try
             {
-                ObjTemp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result from the service is returned as DBNull so that COM callers receive
                 // an empty Variant instead of a null reference.
-                return ObjTemp == null ? DBNull.Value : ObjTemp;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (FaultException ex)
             {
@@ -110,8 +108,7 @@ namespace KAcTiprgBD
                 // sent again; if the retry fails too, the exception reaches the COM caller
                 // unwrapped.
                 InicializaServer();
-                ObjTemp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return ObjTemp == null ? DBNull.Value : ObjTemp;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (TimeoutException ex)
             {
@@ -142,7 +139,7 @@ namespace KAcTiprgBD
             // An object[] is passed through as is; any other value, including a single scalar or
             // the empty string set above, is wrapped as element 0 of a one-item array, e.g. 5
             // becomes { 5 }.
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 data_in = (object[])Params;
             } 
@@ -345,12 +342,7 @@ namespace KAcTiprgBD
             }
             catch (CommunicationException ex)
             {
-                // Both branches throw the same COMException, so the channel state does not change
-                // the outcome.
-                if (((ICommunicationObject)com).State != CommunicationState.Opened)
-                    throw new COMException(ex.Message);
-                else
-                    throw new COMException(ex.Message);
+                throw new COMException(ex.Message);
             }
             catch (TimeoutException ex)
             {
@@ -494,8 +486,7 @@ namespace KAcTiprgBD
             {
                 // Input must be an object[]; DBNull is not converted here as it is in Generic.
                 object[] data_in = (object[])pDataIN;
-                int Retorno = com.GenerarRMT(data_in);
-                return Retorno;                
+                return com.GenerarRMT(data_in);
             }
             catch (FaultException ex)
             {
