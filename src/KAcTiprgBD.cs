@@ -42,7 +42,7 @@ namespace KAcTiprgBD
 
         #endregion
 
-        #region Construcutor
+        #region Constructor
         public KAcTiprg()
         {
         }
@@ -66,7 +66,7 @@ namespace KAcTiprgBD
 
         #endregion
 
-        #region Implementacion IKAcTiprgBD
+        #region Implementacion IKAcTiprg
 
         public void Set_Appserver(string address, string service)
         {
@@ -591,7 +591,7 @@ namespace KAcTiprgBD
 
     #endregion
 
-    #region IKAcTiprgBD
+    #region IKAcTiprg
 
     [Guid("28356BC3-EE33-4C74-A783-974427BBA955"), ComVisible(true)]
     public interface IKAcTiprg
